@@ -79,7 +79,7 @@ namespace GalriZa
                     try
                     {
                         String sRec = "";
-                        if ((mySocket != null) && (mySocket.IsBound))
+                        if ((mySocket != null) && (myListener.Server.IsBound))
                         {
                             int i = mySocket.Receive(bReceive);
                             sRec = Encoding.UTF8.GetString(bReceive).Substring(0, i);
@@ -220,11 +220,11 @@ namespace GalriZa
         {
             if (MessageBox.Show("Bạn có thật sự muốn thoát chương trình không?", "Xác Định Thông Tin", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
+                Form1.KillProcByName("GalriZa.exe");
+                Form1.KillProcByName("GalriZa.exe*32");
+                Form1.KillProcByName("GalriZa.vshost.exe");
                 this.Close();
             }
-            Form1.KillProcByName("GalriZa.exe");
-            Form1.KillProcByName("GalriZa.exe*32");
-            Form1.KillProcByName("GalriZa.vshost.exe");
         }
 
         public void loadsocket()
@@ -870,6 +870,7 @@ Hợp đồng tự chấm dứt và thanh lý trong các trường hợp sau
             xmlDocument.AppendChild(node);
 
             XmlTextWriter xmltw = new XmlTextWriter(FileName, new UTF8Encoding(false));
+            xmlDocument.WriteTo(xmltw);
             xmltw.Close();
             bool b = System.IO.Directory.Exists(FileName);
             if (b)
