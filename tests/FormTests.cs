@@ -39,7 +39,7 @@ namespace GalriZa.Tests
             Thread thread = new Thread(() => answer = Form1.LoadCert());
             thread.Start();
             Form dialog = null;
-            while (dialog == null || !dialog.IsHandleCreated || !dialog.Visible)
+            for (int i = 0; i < 100 && (dialog == null || !dialog.IsHandleCreated || !dialog.Visible); i++)
             {
                 Thread.Sleep(100);
                 dialog = Application.OpenForms.Cast<Form>().FirstOrDefault();

@@ -6,8 +6,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace GalriZa.Tests
 {
     // Puts the test certificates into the user's store with Mono's certmgr and starts GalriZa.exe
