@@ -45,6 +45,7 @@ namespace GalriZa.Tests
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:14500" + path);
             request.Timeout = 20000;
+            request.KeepAlive = false; // the program closes every connection after its answer
             using (WebResponse response = request.GetResponse())
             using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                 return reader.ReadToEnd();
