@@ -44,11 +44,12 @@ namespace GalriZa
         {
             try
             {
-                myListener = new TcpListener(port);
+                myListener = new TcpListener(IPAddress.Loopback, port);
                 myListener.Start();
                 Console.WriteLine("Web Server Running... Press ^C to Stop...");
 
                 Thread th = new Thread(new ThreadStart(StartListen));
+                th.IsBackground = true;
                 th.Start();
             }
             catch (Exception e)
@@ -92,7 +93,7 @@ namespace GalriZa
                                     iStartPos = sBuffer.IndexOf("HTTP", 1);
                                     string sHttpVersion = sBuffer.Substring(iStartPos, 8);
                                     sRequest = sBuffer.Substring(0, iStartPos - 1);
-                                    sRequest.Replace("\\", "/");
+                                    sRequest = sRequest.Replace("\\", "/");
                                     iStartPos = sRequest.LastIndexOf("/") + 1;
                                     sRequestedFile = sRequest.Substring(iStartPos);
                                     string function = "";
@@ -134,16 +135,16 @@ namespace GalriZa
                                     }
                                 }
                             }
-                            mySocket.Close();
                         }
                     }
 
-                    catch (SocketException excpt)
+                    catch (Exception excpt)
                     {
 
                     }
                     finally
                     {
+                        mySocket.Close();
                     }
                 }
             }
@@ -230,7 +231,7 @@ namespace GalriZa
         public void loadsocket()
         {
 
-            serverSocket.Bind(new IPEndPoint(IPAddress.Any, port));
+            serverSocket.Bind(new IPEndPoint(IPAddress.Loopback, port));
             serverSocket.Listen(128);
             serverSocket.BeginAccept(null, 0, OnAccept, null);
         }
@@ -267,7 +268,7 @@ namespace GalriZa
                             iStartPos = sBuffer.IndexOf("HTTP", 1);
                             string sHttpVersion = sBuffer.Substring(iStartPos, 8);
                             String sRequest = sBuffer.Substring(0, iStartPos - 1);
-                            sRequest.Replace("\\", "/");
+                            sRequest = sRequest.Replace("\\", "/");
                             iStartPos = sRequest.LastIndexOf("/") + 1;
                             sRequestedFile = sRequest.Substring(iStartPos);
                             string function = "";
@@ -312,12 +313,16 @@ namespace GalriZa
                 }
             }
 
-            catch (SocketException excpt)
+            catch (Exception excpt)
             {
 
             }
             finally
             {
+                if (mySocket != null)
+                {
+                    mySocket.Close();
+                }
                 if ((serverSocket != null) && (serverSocket.IsBound))
                 {
                     serverSocket.BeginAccept(null, 0, OnAccept, null);
@@ -642,6 +647,7 @@ Hợp đồng tự chấm dứt và thanh lý trong các trường hợp sau
                         }
                     }
                 }
+                sr.Close();
             }
             catch (Exception e)
             {
@@ -719,6 +725,7 @@ Hợp đồng tự chấm dứt và thanh lý trong các trường hợp sau
                     {
                         break;
                     }
+                sr.Close();
             }
             catch (Exception e)
             {
@@ -764,6 +771,7 @@ Hợp đồng tự chấm dứt và thanh lý trong các trường hợp sau
                         }
                     }
                 }
+                sr.Close();
             }
             catch (Exception e)
             {

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
@@ -36,23 +38,49 @@ namespace GalriZa.Tests
         string PickInLoadCert(bool ok, List<string> offered)
         {
             string answer = null;
-            Thread thread = new Thread(() => answer = Form1.LoadCert());
-            thread.Start();
-            Form dialog = null;
-            for (int i = 0; i < 100 && (dialog == null || !dialog.IsHandleCreated || !dialog.Visible); i++)
-            {
-                Thread.Sleep(100);
-                dialog = Application.OpenForms.Cast<Form>().FirstOrDefault();
-            }
-            dialog.Invoke((Action)(() =>
+            Answer(() => answer = Form1.LoadCert(), dialog =>
             {
                 ListBox list = dialog.Controls.OfType<ListBox>().Single();
                 offered.AddRange(list.Items.Cast<string>());
                 list.SelectedIndex = list.Items.IndexOf(fixture.Signer.Subject);
                 ((Button)(ok ? dialog.AcceptButton : dialog.CancelButton)).PerformClick();
-            }));
-            thread.Join();
+            });
             return answer;
+        }
+
+        // Runs open on its own thread and, once its dialog shows, presses on the dialog's thread.
+        static void Answer(ThreadStart open, Action<Form> press)
+        {
+            Thread thread = new Thread(open);
+            thread.Start();
+            Form dialog = null;
+            for (int i = 0; i < 100 && (dialog == null || !dialog.IsHandleCreated || !dialog.Visible); i++)
+            {
+                Thread.Sleep(100);
+                dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => !(form is Form1));
+            }
+            dialog.Invoke((Action)(() => press(dialog)));
+            thread.Join();
+        }
+
+        [Fact]
+        public void ExitEndsGalriZaOnlyWhenAnsweredYes()
+        {
+            // Exit kills the processes named GalriZa, the program's own among them; this one stands in for it
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "GalriZa");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.Copy("/bin/sleep", file);
+            MethodInfo exit = typeof(Form1).GetMethod("thoátToolStripMenuItem_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+            using (Process galriza = Process.Start(file, "600"))
+            using (Form1 form = new Form1())
+            {
+                Action<string> exitAnswered = answer => Answer(() => exit.Invoke(form, new object[] { null, EventArgs.Empty }),
+                    dialog => dialog.Controls.OfType<Button>().Single(button => button.Text == answer).PerformClick());
+                exitAnswered("No");
+                Assert.False(galriza.WaitForExit(1000));
+                exitAnswered("Yes");
+                Assert.True(galriza.WaitForExit(5000));
+            }
         }
 
         [Fact]

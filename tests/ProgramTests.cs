@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -27,6 +31,11 @@ namespace GalriZa.Tests
         {
             Assert.False(fixture.Program.HasExited);
             Assert.Equal("abc", GalriZaFixture.Get("/"));
+            // only this machine may connect, not the network
+            IPAddress network = NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address)
+                .First(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a));
+            using (TcpClient client = new TcpClient())
+                Assert.Throws<SocketException>(() => client.Connect(network, 14500));
             // Mono's registry writes the value to its file a few seconds after it is set
             string values = Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".mono/registry/CurrentUser/software/microsoft/windows/currentversion/run/values.xml");
             for (int i = 0; i < 50 && File.GetLastWriteTimeUtc(values) < fixture.Program.StartTime.ToUniversalTime(); i++)
@@ -48,6 +57,9 @@ namespace GalriZa.Tests
             Assert.True(Verify(signed));
             Assert.False(Verify(signed.Replace("điện tử", "giấy")));
             Assert.Equal("", Sign("SignXmlnew", "00", hex));
+            // a call without its '&' gets no answer, and the program goes on answering
+            Assert.Throws<WebException>(() => GalriZaFixture.Get("/SignXmlnew?data=" + fixture.Signer.SerialNumber));
+            Assert.Equal("abc", GalriZaFixture.Get("/"));
         }
 
         [Fact]
