@@ -165,7 +165,7 @@ namespace GalriZa
         {
             string Run_Path = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run";
             RegistryKey rk = Registry.CurrentUser.OpenSubKey(Run_Path, true);
-            rk.SetValue("GalriZa.exe", Application.ExecutablePath.ToString());
+            rk.SetValue("GalriZa.exe", Application.ExecutablePath);
 
             notifyIcon1.ContextMenu = new ContextMenu();
             notifyIcon1.ContextMenu.MenuItems.Add(new MenuItem("Exit", new System.EventHandler(this.thoátToolStripMenuItem_Click)));
@@ -381,7 +381,6 @@ namespace GalriZa
         }
         public static byte[] Zip(string str)
         {
-            byte[] bytez = null;
             using (var msi = new MemoryStream(Encoding.UTF8.GetBytes(str)))
             using (var mso = new MemoryStream())
             {
@@ -389,8 +388,7 @@ namespace GalriZa
                 {
                     CopyTo(msi, gs);
                 }
-                bytez = mso.ToArray();
-                return bytez;
+                return mso.ToArray();
             }
         }
 
@@ -436,12 +434,11 @@ namespace GalriZa
                         {
                             if (certificate.SerialNumber == serial)
                             {
-                                byte[] data = Encoding.UTF8.GetBytes(Unzip(StringToByteArray(hexfile)));
-                                string outstr = Encoding.UTF8.GetString(data);
+                                string outstr = Unzip(StringToByteArray(hexfile));
                                 XmlDocument toSignDoc = new XmlDocument();
                                 toSignDoc.PreserveWhitespace = false;
                                 toSignDoc.XmlResolver = null;
-                                toSignDoc.LoadXml((outstr));
+                                toSignDoc.LoadXml(outstr);
                                 result = SignXmlFile(toSignDoc, "signedExample.xml", certificate);
                             }
 
@@ -580,7 +577,7 @@ Hợp đồng tự chấm dứt và thanh lý trong các trường hợp sau
                                 XmlDocument toSignDoc = new XmlDocument();
                                 toSignDoc.PreserveWhitespace = false;
                                 toSignDoc.XmlResolver = null;
-                                toSignDoc.LoadXml((outstr));
+                                toSignDoc.LoadXml(outstr);
                                 result = SignXmlFile(toSignDoc, "signedExample.xml", certificate);
                             }
 
@@ -880,8 +877,7 @@ Hợp đồng tự chấm dứt và thanh lý trong các trường hợp sau
             XmlTextWriter xmltw = new XmlTextWriter(FileName, new UTF8Encoding(false));
             xmlDocument.WriteTo(xmltw);
             xmltw.Close();
-            bool b = System.IO.Directory.Exists(FileName);
-            if (b)
+            if (System.IO.Directory.Exists(FileName))
             {
                 System.IO.Directory.Delete(FileName);
             }
