@@ -61,11 +61,8 @@ namespace GalriZa
         public void StartListen()
         {
             int iStartPos = 0;
-            String sRequest, sDirName, sRequestedFile, sErrorMessage, sLocalDir;
-            String sMyWebServerRoot = @"\";
-            String sPhysicalFilePath = "";
+            String sRequest, sRequestedFile;
             String sFormattedMessage = "";
-            String sResponse = "";
 
             while (true)
             {
@@ -129,7 +126,6 @@ namespace GalriZa
                                     if (function == "")
                                     {
                                         sFormattedMessage = "abc";
-                                        StringBuilder bd = new StringBuilder();
                                         SendHeader(sHttpVersion, "abc", sFormattedMessage.Length, " 200 OK", ref mySocket);
                                         SendToBrowser(sFormattedMessage, ref mySocket);
                                     }
@@ -238,7 +234,6 @@ namespace GalriZa
 
         private void OnAccept(IAsyncResult result)
         {
-            String strErrorMessage = "";
             Socket mySocket = null;
             byte[] bReceive = new byte[50028];
             try
@@ -257,11 +252,8 @@ namespace GalriZa
                             Console.WriteLine(str);
 
                             int iStartPos = 0;
-                            String sDirName, sRequestedFile, sLocalDir;
-                            String sMyWebServerRoot = @"\";
-                            String sPhysicalFilePath = "";
+                            String sRequestedFile;
                             String sFormattedMessage = "";
-                            String sResponse = "";
 
 
                             string sBuffer = Encoding.ASCII.GetString(bReceive);
@@ -304,7 +296,6 @@ namespace GalriZa
                             if (sRequestedFile == "")
                             {
                                 sFormattedMessage = "abc";
-                                StringBuilder bd = new StringBuilder();
                                 SendHeader(sHttpVersion, "abc", sFormattedMessage.Length, " 200 OK", ref mySocket);
                                 SendToBrowser(sFormattedMessage, ref mySocket);
                             }
@@ -347,11 +338,9 @@ namespace GalriZa
                 X509Certificate2Collection storecerts = store.Certificates;
                 X509Certificate2 certificate;
                 X509Certificate2Collection certificatesNotExpired = new X509Certificate2Collection();
-                string userinfo = "";
                 for (int i = 0; i < storecerts.Count; i++)
                 {
                     certificate = storecerts[i];
-                    userinfo = certificate.Subject;
                     if (certificate.HasPrivateKey && certificate.NotAfter >= DateTime.Now)
                     {
                         certificatesNotExpired.Add(certificate);
@@ -422,12 +411,9 @@ namespace GalriZa
                 store.Open(OpenFlags.ReadWrite);
                 X509Certificate2Collection certificates = store.Certificates;
                 X509Certificate2 certificate;
-                X509Certificate2Collection signingCertificates = new X509Certificate2Collection();
-                string userinfo = "";
                 for (int i = 0; i < certificates.Count; i++)
                 {
                     certificate = certificates[i];
-                    userinfo = certificate.Subject;
                     if (certificate.HasPrivateKey)
                     {
                         try
@@ -466,12 +452,9 @@ namespace GalriZa
                 store.Open(OpenFlags.ReadWrite);
                 X509Certificate2Collection certificates = store.Certificates;
                 X509Certificate2 certificate;
-                X509Certificate2Collection signingCertificates = new X509Certificate2Collection();
-                string userinfo = "";
                 for (int i = 0; i < certificates.Count; i++)
                 {
                     certificate = certificates[i];
-                    userinfo = certificate.Subject;
                     if (certificate.HasPrivateKey)
                     {
                         try
